@@ -87,6 +87,7 @@ namespace ObroRio
             this.radioPorterUI.Name = "radioPorterUI";
             this.radioPorterUI.TabStop = true;
             this.radioPorterUI.UseVisualStyleBackColor = true;
+            this.radioPorterUI.CheckedChanged += new System.EventHandler(this.radioPorterUI_CheckedChanged);
             // 
             // radioReceiverUI
             // 
@@ -216,7 +217,7 @@ namespace ObroRio
 		#endregion
 
       
-        string IpParse(string Ip)
+        internal static string IpParse(string Ip)
         {
             string IpOut = null;
             int i;
@@ -243,7 +244,7 @@ namespace ObroRio
             return valueOut;
         }
 
-        bool IsValidString(String value, String pattern)
+        static bool IsValidString(String value, String pattern)
         {
 	        bool valueOut;
 	        Regex reg = null;
@@ -261,7 +262,7 @@ namespace ObroRio
 	        return valueOut;
         }
 
-        bool IsValidIP(string addr)
+        internal static bool IsValidIP(string addr)
         {
 	        string strRegex = null;
 	        strRegex = "^([1-9]|[1-9][0-9]|1[0-9][0-9]|2[0-4][0-9]|25[0-5])(\\.([0-9]|[1-9][0-9]|1[0-9][0-9]|2[0-4][0-9]|25[0-5])){3}$";
@@ -271,7 +272,7 @@ namespace ObroRio
         /// <summary>
         /// Accepts 1 to 99999 with no leading zero: "080" fails and "99999" passes.
         /// </summary>
-        bool IsValidPort(string addr)
+        internal static bool IsValidPort(string addr)
         {
 	        string strRegex = null;
             strRegex = "^([1-9]|[1-9][0-9]|[1-9][0-9][0-9]|[1-9][0-9][0-9][0-9]|[1-9][0-9][0-9][0-9][0-9]){1}$";

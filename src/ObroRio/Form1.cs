@@ -118,9 +118,10 @@ namespace ObroRio
                 videoH = videoHeight;
                 videoW = videoWidth;
 			}   
+            WriteConfig("video", "videores", videores);
             
-           // Restarts the whole application so the new videores reaches the Flash URL built in
-           // PlaySwf.
+           // Restarts the whole application; the constructor reads videores back from the
+           // configuration, so it reaches the Flash URL built in PlaySwf.
            RestartFlash();
         }
         /// <summary>
@@ -187,6 +188,7 @@ namespace ObroRio
             resources.ApplyResources(pictureBox, "pictureBox");
             pictureBox.Name = "pictureBox";
             pictureBox.TabStop = false;
+            pictureBox.MouseDoubleClick += new MouseEventHandler(pictureBox_MouseDoubleClick);
             #endregion
 
             #region Timer
@@ -296,6 +298,7 @@ namespace ObroRio
             this.MaximizeBox = false;
             this.Name = "Form1";
             this.Shown += new EventHandler(this.Form1_Shown);
+            this.Resize += new EventHandler(this.Form1_Resize);
             this.FormClosing += new FormClosingEventHandler(this.Form1_FormClosing);
             ((System.ComponentModel.ISupportInitialize)(this.axShockwaveFlash)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.pictureBox)).EndInit();
