@@ -60,6 +60,7 @@ static struct call calls[MAX_CALLS + 1];
 static int call_count;
 static char redirect_to[256];
 static int privacy;
+static char inbox_path[1024];
 static long inbox_offset;
 
 static MSList *queued_first, *queued_last, *handed;
@@ -516,6 +517,10 @@ static void read_inbox(void)
 
 	if (path == NULL || (f = fopen(path, "r")) == NULL)
 		return;
+	if (strcmp(path, inbox_path) != 0) {
+		snprintf(inbox_path, sizeof inbox_path, "%s", path);
+		inbox_offset = 0;
+	}
 	fseek(f, inbox_offset, SEEK_SET);
 	while (fgets(line, sizeof line, f) != NULL && strchr(line, '\n') != NULL) {
 		inbox_offset = ftell(f);

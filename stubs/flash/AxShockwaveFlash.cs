@@ -95,6 +95,13 @@ namespace AxShockwaveFlashObjects
             return "<undefined/>";
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                player.Dispose();
+            base.Dispose(disposing);
+        }
+
         private void player_Tick(object sender, EventArgs e)
         {
             if (requests.Count == 0)
