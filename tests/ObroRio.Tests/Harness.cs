@@ -63,11 +63,11 @@ namespace ObroRio.Tests
             return "movie\n" + string.Join("\n", invokes) + "\n";
         }
 
-        public static string Invoke(string name, params string[] properties)
+        public static string Invoke(string name, params object[] properties)
         {
             Hashtable argument = new Hashtable();
             for (int i = 0; i < properties.Length; i += 2)
-                argument[properties[i]] = properties[i + 1];
+                argument[(string)properties[i]] = properties[i + 1];
             return ExternalInterfaceSerializer.EncodeInvoke(name, properties.Length == 0 ? new object[0] : new object[] { argument });
         }
 
@@ -115,17 +115,17 @@ namespace ObroRio.Tests
             return Output.Contains(text);
         }
 
-        public bool Requested(string path, int seconds = 20)
+        public bool Requested(int count, int seconds = 20)
         {
             DateTime end = DateTime.Now.AddSeconds(seconds);
-            while (DateTime.Now < end)
-            {
-                lock (Requests)
-                    if (Requests.Any(r => r.StartsWith(path, StringComparison.Ordinal)))
-                        return true;
+            while (RequestCount < count && DateTime.Now < end)
                 Thread.Sleep(50);
-            }
-            return false;
+            return RequestCount >= count;
+        }
+
+        private int RequestCount
+        {
+            get { lock (Requests) return Requests.Count; }
         }
 
         private void Listen()

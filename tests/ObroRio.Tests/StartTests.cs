@@ -38,7 +38,8 @@ namespace ObroRio.Tests
 
                 Assert.Equal(0, Module1.main(new string[0]));
                 Assert.True(groupShown && invalidRefused && validAccepted);
-                Assert.True(server.Requested("/DerivatoZALNEVEL/main.swf", 1));
+                Assert.True(server.Requested(1, 1));
+                Assert.StartsWith("/DerivatoZALNEVEL/main.swf", server.Requests.Single());
             }
         }
 
