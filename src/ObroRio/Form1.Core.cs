@@ -282,7 +282,7 @@ namespace ObroRio
         {
             if (data == null)
             {
-                MessageBox.Show(StringsResource.GetString("server_network_err.Text"), Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                MessageBox.Show(StringsResource.GetString("fetch_err.Text"), Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return;
             }
 
