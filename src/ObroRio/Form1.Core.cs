@@ -175,6 +175,7 @@ namespace ObroRio
                     SendResult("RegistrationResult", true, error);
                     break;
                 case 2:
+                    setupToolStripMenuItem.Enabled = true;
                     SendResult("RegistrationResult", false, error);
                     break;
                 case 3:
@@ -218,14 +219,19 @@ namespace ObroRio
         }
 
         /// <summary>
-        /// Asks for the server's address and port and plays the movie from there.
+        /// Asks for the server's address and port and plays the movie from there. The configurator's
+        /// logs and its watchdog reloads use them from then on.
         /// </summary>
         private void setupToolStripMenuItem_Click(object sender, EventArgs e)
         {
             FSelectUIIP addressForm = new FSelectUIIP();
 
             if (addressForm.ShowDialog() == DialogResult.OK)
+            {
+                _configuratorIPAddr = addressForm.IpAddress;
+                _configuratorIPPort = addressForm.IpPort;
                 PlaySwf(SetSwfUrl("http://", addressForm.IpAddress, addressForm.IpPort));
+            }
             addressForm.Dispose();
         }
 

@@ -382,6 +382,7 @@ namespace ObroRio
                     }
                 }
                 // Runs on every allowed close, even when no core existed.
+                notifyIcon.Visible = false;
                 Module1.core_am_quit();
             }
             else
@@ -771,6 +772,11 @@ namespace ObroRio
             else if (e.FunctionCall.FunctionName == "GetVideoLayout")
             {
                 returnFunc = this.GetVideoLayout(e);
+            }
+            else if (e.FunctionCall.FunctionName == "setWindowMode")
+            {
+                this.setWindowMode((string)e.FunctionCall.Arguments[0]);
+                returnFunc = true;
             }
             else if (e.FunctionCall.FunctionName == "SendCommand")
             {
@@ -1698,7 +1704,7 @@ namespace ObroRio
             {
             	// In mode 1 the configurator address replaces the core URL. swfReady is set here,
             	// and since PlaySwf clears it again, this line alone does not stop the watchdog.
-            	swfUrl = "http://" + _configuratorIPAddr.Trim() + _ZalnevelServerSwf;
+            	swfUrl = "http://" + _configuratorIPAddr.Trim() + ":" + _configuratorIPPort.Trim() + _ZalnevelServerSwf;
            		swfReady = true;
             } 
                 

@@ -53,6 +53,19 @@ namespace ObroRio.Tests
             });
         }
 
+        /// <summary>
+        /// Answers the Setup dialog, once it is shown, with the server on this machine at the port.
+        /// </summary>
+        private static void SetupTo(int port)
+        {
+            Ui.WhenShown<FSelectUIIP>(dialog =>
+            {
+                Ui.Find<TextBox>(dialog, "textBoxIPAddress").Text = "127.0.0.1";
+                Ui.Find<TextBox>(dialog, "textBoxIPPort").Text = port.ToString();
+                Ui.Find<Button>(dialog, "buttonOk").PerformClick();
+            });
+        }
+
         private static void Click(Form1 form, string item)
         {
             ((ToolStripMenuItem)Ui.Find<MenuStrip>(form, "logsMenuStrip").Items[0]).DropDownItems[item].PerformClick();
@@ -66,12 +79,7 @@ namespace ObroRio.Tests
             {
                 first.Serve(Swf, Movie(Invoke("setSWFIsReady"), Invoke("OpenSetup")));
                 second.Serve(Swf, Movie(Invoke("setSWFIsReady"), Invoke("Startup", "username", "alice", "password", "secret", "domain", "d")));
-                Ui.WhenShown<FSelectUIIP>(dialog =>
-                {
-                    Ui.Find<TextBox>(dialog, "textBoxIPAddress").Text = "127.0.0.1";
-                    Ui.Find<TextBox>(dialog, "textBoxIPPort").Text = second.Port.ToString();
-                    Ui.Find<Button>(dialog, "buttonOk").PerformClick();
-                });
+                SetupTo(second.Port);
 
                 using (Form1 form = Show(first, "runporter", first.Port))
                 {
@@ -85,21 +93,26 @@ namespace ObroRio.Tests
         }
 
         [Fact]
-        public void Logs_SaveTheLogOfThePickedDate_AndTheSystemConfiguration()
+        public void Logs_SaveTheLogOfThePickedDate_AndTheSystemConfiguration_FromTheServerSetupChose()
         {
+            using (Harness first = new Harness())
             using (Harness server = new Harness())
             {
                 DateTime date = DateTime.Today.AddDays(-3);
                 string day = date.ToString("yyyyMMdd");
+                first.Serve(Swf, Movie(Invoke("setSWFIsReady"), Invoke("OpenSetup")));
                 server.Serve(Swf, Movie(Invoke("setSWFIsReady")));
                 server.Serve("/logs/pabx/" + day + ".csv", "time;event\n08:00;door open\n");
                 server.Serve("/config/system.xml", "<system><porter>1</porter></system>\n");
                 string log = Path.Combine(server.Home, "log.csv"), config = Path.Combine(server.Home, "config.xml");
                 string logOffered = null, configOffered = null;
 
-                using (Form1 form = Show(server, "runconfigurator", server.Port))
+                SetupTo(server.Port);
+
+                using (Form1 form = Show(first, "runconfigurator", first.Port))
                 {
                     Assert.True(Ui.Find<MenuStrip>(form, "logsMenuStrip").Visible);
+                    Assert.True(Ui.Until(() => server.Requests.Count == 1));
                     PickDate(date);
                     SaveAs(log, name => logOffered = name);
                     Click(form, "pabxLogsMenuItem");
@@ -142,7 +155,7 @@ namespace ObroRio.Tests
         {
             using (Harness server = new Harness())
             {
-                server.Serve(Swf, Movie(Invoke("setSWFIsReady")));
+                server.Serve(Swf, Movie(Invoke("setSWFIsReady"), ExternalInterfaceSerializer.EncodeInvoke("setWindowMode", new object[] { "svga" })), Movie(Invoke("setSWFIsReady")));
                 Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", server.Home);
                 // The restart runs the program again; in a domain that started no program it is
                 // refused, after the new resolution is kept, and the test starts the window again.
@@ -166,10 +179,11 @@ namespace ObroRio.Tests
         private static void ChangeModeThenStartAgain()
         {
             string[] args = (string[])AppDomain.CurrentDomain.GetData("args");
+            string ini = Path.Combine(Environment.GetEnvironmentVariable("XDG_CONFIG_HOME"), "ObroRio/porter.ini");
             using (Form1 form = new Form1(args))
             {
                 form.Show();
-                Assert.Throws<NotSupportedException>(() => form.setWindowMode("SVGA"));
+                Assert.True(Ui.Until(() => File.Exists(ini) && File.ReadAllText(ini).Contains("videores=svga")));
             }
             using (Form1 form = new Form1(args))
             {
