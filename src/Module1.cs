@@ -974,7 +974,7 @@ internal partial class Module1 {
 								IntPtr newBlock = Marshal.ReAllocHGlobal(oldBlock, newSize);
 								end = (delegate*<void>*)((nint)newBlock.ToPointer() + (nint)end - (nint)begin);
 								begin = (delegate*<void>*)newBlock.ToPointer();
-								*(int*)__pexit_list_size = *(int*)__pexit_list_size + 4;
+								*(int*)__pexit_list_size = *(int*)__pexit_list_size + 2;
 							}
 						}
 						*(int*)end = (int)func;

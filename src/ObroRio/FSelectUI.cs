@@ -270,13 +270,13 @@ namespace ObroRio
 	        return valueOut;
         }
         /// <summary>
-        /// Accepts 1 to 99999 with no leading zero: "080" fails and "99999" passes.
+        /// Accepts 1 to 65535 with no leading zero: "080" and "65536" fail.
         /// </summary>
         internal static bool IsValidPort(string addr)
         {
 	        string strRegex = null;
             strRegex = "^([1-9]|[1-9][0-9]|[1-9][0-9][0-9]|[1-9][0-9][0-9][0-9]|[1-9][0-9][0-9][0-9][0-9]){1}$";
-	        bool valueOut = IsValidString(addr, strRegex);
+	        bool valueOut = IsValidString(addr, strRegex) && Convert.ToInt32(addr, 10) <= 65535;
 	        return valueOut;
         }
 
@@ -324,8 +324,8 @@ namespace ObroRio
 		}
 
 		/// <summary>
-		/// Validates the space-stripped text but stores only the trimmed text, so "10. 0.0.1" is
-		/// stored with its inner space. The OK button's state follows the last edited box only.
+		/// Validates and stores the space-stripped text, so "10. 0.0.1" is stored as "10.0.0.1".
+		/// The OK button's state follows the last edited box only.
 		/// </summary>
 		private void textBoxIPAddress_TextChanged(object sender, EventArgs e)
 		{
@@ -339,7 +339,7 @@ namespace ObroRio
             {
                 buttonOk.Enabled = true;
                 textBoxIPAddress.BackColor = Color.LightGreen;
-                IpAddress = textBoxIPAddress.Text.Trim();
+                IpAddress = IpParse(textBoxIPAddress.Text);
             }
         }
 
@@ -351,6 +351,8 @@ namespace ObroRio
                 groupIpAddress.Show();
                 labelIPPort.Show();
                 textBoxIPPort.Show();
+                radioButtonOthers.Show();
+                radioButtonETIXIP.Show();
                 // Assigning the port raises TextChanged, which validates it and sets buttonOk.
                 textBoxIPPort.Text = "80";
 			}

@@ -114,7 +114,7 @@ namespace ObroRio
 
 			textBoxIPAddress.BackColor = validIP ? Color.LightGreen : Color.Red;
 			textBoxIPPort.BackColor = validPort ? Color.LightGreen : Color.Red;
-			IpAddress = textBoxIPAddress.Text.Trim();
+			IpAddress = FSelectUI.IpParse(textBoxIPAddress.Text);
 			IpPort = textBoxIPPort.Text.Trim();
 			buttonOk.Enabled = validIP && validPort;
 		}

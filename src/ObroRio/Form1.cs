@@ -610,6 +610,8 @@ namespace ObroRio
             IntPtr section_ptr = Marshal.StringToHGlobalAnsi(section);
 
             value = Marshal.PtrToStringAnsi((IntPtr)Module1.core_GetPrivateProfileString((sbyte*)section_ptr.ToPointer(), (sbyte*)key_ptr.ToPointer()));
+            Marshal.FreeHGlobal(key_ptr);
+            Marshal.FreeHGlobal(section_ptr);
 
             // An empty value reads as 0, so false. A non-numeric value throws FormatException.
             // Only values above zero count as true, so a negative number gives false.
@@ -635,6 +637,8 @@ namespace ObroRio
             IntPtr section_ptr = Marshal.StringToHGlobalAnsi(section);
 
             value = Marshal.PtrToStringAnsi((IntPtr)Module1.core_GetPrivateProfileString((sbyte*)section_ptr.ToPointer(), (sbyte*)key_ptr.ToPointer()));
+            Marshal.FreeHGlobal(key_ptr);
+            Marshal.FreeHGlobal(section_ptr);
 
             // An empty value defaults to 2, not 0. Non-numeric text throws FormatException.
             if (value == "")
@@ -933,7 +937,10 @@ namespace ObroRio
                 IntPtr to_ptr = Marshal.StringToHGlobalAnsi((string)properties["address"]);
                 IntPtr from_ptr = Marshal.StringToHGlobalAnsi((string)properties["to"]);
 
-                if (Module1.core_invite((sbyte*)from_ptr.ToPointer(), (sbyte*)to_ptr.ToPointer()) != 0)
+                int invited = Module1.core_invite((sbyte*)from_ptr.ToPointer(), (sbyte*)to_ptr.ToPointer());
+                Marshal.FreeHGlobal(to_ptr);
+                Marshal.FreeHGlobal(from_ptr);
+                if (invited != 0)
                 {
                     return false;
                 }
@@ -1031,7 +1038,10 @@ namespace ObroRio
                 IntPtr to_ptr = Marshal.StringToHGlobalAnsi((string)properties["address"]);
                 IntPtr from_ptr = Marshal.StringToHGlobalAnsi((string)properties["to"]);
 
-                if (Module1.core_invite((sbyte*)from_ptr.ToPointer(), (sbyte*)to_ptr.ToPointer()) != 0)
+                int invited = Module1.core_invite((sbyte*)from_ptr.ToPointer(), (sbyte*)to_ptr.ToPointer());
+                Marshal.FreeHGlobal(to_ptr);
+                Marshal.FreeHGlobal(from_ptr);
+                if (invited != 0)
                 {
                     return false;
                 }
@@ -1069,7 +1079,10 @@ namespace ObroRio
                 IntPtr from_ptr = Marshal.StringToHGlobalAnsi(from);
                 IntPtr to_ptr = Marshal.StringToHGlobalAnsi(to);
 
-                if (Module1.core_refer(Convert.ToInt32((string)properties["callidfrom"], 10), (sbyte*)from_ptr.ToPointer(), callidto, (sbyte*)to_ptr.ToPointer()) != 0)
+                int referred = Module1.core_refer(Convert.ToInt32((string)properties["callidfrom"], 10), (sbyte*)from_ptr.ToPointer(), callidto, (sbyte*)to_ptr.ToPointer());
+                Marshal.FreeHGlobal(from_ptr);
+                Marshal.FreeHGlobal(to_ptr);
+                if (referred != 0)
                 {
                     return false;
                 }
@@ -1176,7 +1189,10 @@ namespace ObroRio
                 IntPtr to_ptr = Marshal.StringToHGlobalAnsi((string)properties["type"]);
                 IntPtr type_ptr = Marshal.StringToHGlobalAnsi((string)properties["to"]);
 
-                if (Module1.core_SendCommand(Convert.ToInt32(to, 10), (sbyte*)type_ptr.ToPointer(), (sbyte*)to_ptr.ToPointer()) != 0)
+                int sent = Module1.core_SendCommand(Convert.ToInt32(to, 10), (sbyte*)type_ptr.ToPointer(), (sbyte*)to_ptr.ToPointer());
+                Marshal.FreeHGlobal(to_ptr);
+                Marshal.FreeHGlobal(type_ptr);
+                if (sent != 0)
                 {
                     return false;
                 }
@@ -1286,7 +1302,7 @@ namespace ObroRio
                 disconnectStatus.disconnected = disconnected;
                 // A resource key, not display text. timerError_Tick looks it up, shows it and then
                 // restarts the application. An "error" in the arguments replaces it, and with
-                // several arguments the last one wins.
+                // several arguments the last one that holds it wins.
                 disconnectStatus.error = "server_network_err.Text";
 
                 try
@@ -1302,7 +1318,8 @@ namespace ObroRio
                     {
                         object argument = arguments[i];
                         properties = (Hashtable)argument;
-                        disconnectStatus.error = (string)properties["error"];
+                        if (properties["error"] != null)
+                            disconnectStatus.error = (string)properties["error"];
                     }
                 }
                 catch (Exception exception)

@@ -147,7 +147,7 @@ namespace ObroRio.Tests
         {
             using (Harness server = new Harness())
             {
-                server.Serve("/DerivatoZALNEVEL/main.swf", Movie(Ready, Register, Wait, Invoke("DisconnectClient"), Wait), Movie(Ready, Exit));
+                server.Serve("/DerivatoZALNEVEL/main.swf", Movie(Ready, Register, Wait, Invoke("DisconnectClient", "reason", "network"), Wait), Movie(Ready, Exit));
 
                 Process porter = server.Start("runporter", "127.0.0.1", server.Port.ToString());
                 Assert.True(porter.WaitForExit(60000));

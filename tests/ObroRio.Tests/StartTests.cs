@@ -27,7 +27,9 @@ namespace ObroRio.Tests
                     TextBox address = Ui.Find<TextBox>(dialog, "textBoxIPAddress");
                     Button ok = Ui.Find<Button>(dialog, "buttonOk");
                     Ui.Find<RadioButton>(dialog, "radioConfiguratorUI").Checked = true;
-                    groupShown = Ui.Find<GroupBox>(dialog, "groupIpAddress").Visible;
+                    Ui.Find<RadioButton>(dialog, "radioPorterUI").Checked = true;
+                    Ui.Find<RadioButton>(dialog, "radioConfiguratorUI").Checked = true;
+                    groupShown = Ui.Find<GroupBox>(dialog, "groupIpAddress").Visible && Ui.Find<RadioButton>(dialog, "radioButtonETIXIP").Visible;
                     address.Text = "300.1.1.1";
                     invalidRefused = address.BackColor == Color.Red && !ok.Enabled;
                     address.Text = "127.0.0.1";
@@ -94,7 +96,7 @@ namespace ObroRio.Tests
 
         [Theory]
         [InlineData("127.0.0.1", "80", true)]
-        [InlineData(" 10. 0.0.1 ", "99999", true)]
+        [InlineData(" 10. 0.0.1 ", "65535", true)]
         [InlineData("300.1.1.1", "80", false)]
         [InlineData("0.1.1.1", "80", false)]
         [InlineData("10.0.0", "80", false)]
@@ -109,7 +111,7 @@ namespace ObroRio.Tests
                 Ui.Find<TextBox>(dialog, "textBoxIPPort").Text = port;
 
                 Assert.Equal(accepted, Ui.Find<Button>(dialog, "buttonOk").Enabled);
-                Assert.Equal(address.Trim(), dialog.IpAddress);
+                Assert.Equal(address.Replace(" ", ""), dialog.IpAddress);
             }
         }
 
