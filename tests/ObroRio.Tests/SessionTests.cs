@@ -9,7 +9,7 @@ using static ObroRio.Tests.Harness;
 namespace ObroRio.Tests
 {
     /// <summary>
-    /// Jobs 4 to 8: the movie's requests reach the core, the core's events reach the movie, and
+    /// The movie's requests reach the core, the core's events reach the movie, and
     /// the program closes, each through a porter started from the command line.
     /// </summary>
     public class SessionTests

@@ -10,7 +10,7 @@ using static ObroRio.Tests.Harness;
 namespace ObroRio.Tests
 {
     /// <summary>
-    /// Jobs 1 to 3: the start with and without arguments, and the main window loading the movie.
+    /// The start with and without arguments, and the main window loading the movie.
     /// </summary>
     public class StartTests
     {

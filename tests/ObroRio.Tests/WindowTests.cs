@@ -9,7 +9,7 @@ using static ObroRio.Tests.Harness;
 namespace ObroRio.Tests
 {
     /// <summary>
-    /// Jobs 9 to 11, with the main window in the test's own process: Setup and the window coming
+    /// The main window in the test's own process: Setup and the window coming
     /// back, the configurator's logs, and the video resolution across a restart.
     /// </summary>
     public class WindowTests
