@@ -9,9 +9,9 @@ using System.Runtime.InteropServices;
 using System.Security;
 using System.Threading;
 using System.Windows.Forms;
-using b;
+using CrtImplementationDetails;
 using ObroRio;
-using State = b.Progress.State;
+using State = CrtImplementationDetails.Progress.State;
 
 internal partial class Module1 {
 	[FixedAddressValueType]
@@ -641,7 +641,7 @@ internal partial class Module1 {
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool NeedsStartup() {
 		int result;
-		if ((!el() || dk) && (!em() || dm || __native_startup_state != __enative_startup_state.__uninitialized)) {
+		if ((!HasPerProcessInitializers() || perProcessInitialized) && (!HasNativeInitializers() || nativeInitialized || __native_startup_state != __enative_startup_state.__uninitialized)) {
 			result = 0;
 		} else {
 			result = 1;
@@ -651,7 +651,7 @@ internal partial class Module1 {
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool GetInitializedFlag() {
-		return dl;
+		return initialized;
 	}
 
 	internal static void ResetAppDomainInitialized() {
@@ -683,13 +683,13 @@ internal partial class Module1 {
 	}
 
 	internal static unsafe void InitializeDefaultDomain(LanguageSupport* imageInfo) {
-		SetFailureMessage((bh*)imageInfo, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-		ep();
+		SetFailureMessage((FailureMessageHandle*)imageInfo, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+		InitializeDefaultDomainCore();
 	}
 
 	[DebuggerStepThrough]
 	internal static unsafe void RegisterUnloadHandler(LanguageSupport* imageInfo) {
-		SetFailureMessage((bh*)imageInfo, "The C++ module failed to load during registration for the unload events.\n");
+		SetFailureMessage((FailureMessageHandle*)imageInfo, "The C++ module failed to load during registration for the unload events.\n");
 		RegisterDomainUnload(new EventHandler(OnDomainUnload));
 	}
 
@@ -704,14 +704,14 @@ internal partial class Module1 {
 	internal static unsafe int UninitializeDefaultDomain(void* cookie) {
 		Debug.Assert(AppDomain.CurrentDomain.IsDefaultAppDomain(), "This function must be called in the default domain");
 		_exit_callback();
-		dk = false;
+		perProcessInitialized = false;
 		// The native runtime shutdown and state reset happen only if this domain set that flag.
-		if (dw) {
+		if (nativeInitializedByThisDomain) {
 			_cexit();
 			__native_startup_state = __enative_startup_state.__uninitialized;
-			dw = false;
+			nativeInitializedByThisDomain = false;
 		}
-		dm = false;
+		nativeInitialized = false;
 		return 0;
 	}
 
@@ -724,7 +724,7 @@ internal partial class Module1 {
 			int result;
 			// A shared reference count is dropped for each unload. Only the caller that brings it
 			// to zero runs the final step after the exit callbacks.
-			if (Interlocked.Decrement(ref dn) == 0) {
+			if (Interlocked.Decrement(ref moduleReferenceCount) == 0) {
 				result = 1;
 			} else {
 				result = 0;
@@ -732,7 +732,7 @@ internal partial class Module1 {
 			bool lastReference = (byte)result != 0;
 			RunAppExitCallback();
 			if (lastReference) {
-				fh();
+				CallUninitializeDefaultDomain();
 			}
 		}
 	}
@@ -742,7 +742,7 @@ internal partial class Module1 {
 	internal static unsafe void CleanUpAfterFailure(LanguageSupport* imageInfo, Exception innerException) {
 		try {
 			int result;
-			if (Interlocked.Decrement(ref dn) == 0) {
+			if (Interlocked.Decrement(ref moduleReferenceCount) == 0) {
 				result = 1;
 			} else {
 				result = 0;
@@ -750,7 +750,7 @@ internal partial class Module1 {
 			bool lastReference = (byte)result != 0;
 			RunAppExitCallback();
 			if (lastReference) {
-				fh();
+				CallUninitializeDefaultDomain();
 			}
 		} catch (Exception ex) {
 			ReportCleanupException(innerException, ex);
@@ -763,55 +763,55 @@ internal partial class Module1 {
 		bool referenceTaken = false;
 		RuntimeHelpers.PrepareConstrainedRegions();
 		try {
-			SetFailureMessage((bh*)imageInfo, "The C++ module failed to load.\n");
+			SetFailureMessage((FailureMessageHandle*)imageInfo, "The C++ module failed to load.\n");
 			RuntimeHelpers.PrepareConstrainedRegions();
 			try {
 			} finally {
-				Interlocked.Increment(ref dn);
+				Interlocked.Increment(ref moduleReferenceCount);
 				referenceTaken = true;
 			}
-			fe(imageInfo);
+			InitializeModule(imageInfo);
 		} catch (Exception ex) {
 			if (referenceTaken) {
 				CleanUpAfterFailure(imageInfo, ex);
 			}
 			// The message reported is whichever stage message was set last before the failure.
-			ReportLoadException(GetFailureMessage((bh*)imageInfo), ex);
+			ReportLoadException(GetFailureMessage((FailureMessageHandle*)imageInfo), ex);
 		}
 	}
 
 	internal static unsafe LanguageSupport* ConstructLanguageSupport(LanguageSupport* imageInfo) {
-		AllocateMessageHandle((bh*)imageInfo);
+		AllocateMessageHandle((FailureMessageHandle*)imageInfo);
 		return imageInfo;
 	}
 
 	internal static unsafe void DestroyLanguageSupport(LanguageSupport* imageInfo) {
-		FreeMessageHandle((bh*)imageInfo);
+		FreeMessageHandle((FailureMessageHandle*)imageInfo);
 	}
 
 	[DebuggerStepThrough]
-	internal static unsafe bh* AllocateMessageHandle(bh* imageInfo) {
+	internal static unsafe FailureMessageHandle* AllocateMessageHandle(FailureMessageHandle* imageInfo) {
 		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
 		*(int*)imageInfo = (int)intPtr.ToPointer();
 		return imageInfo;
 	}
 
 	[DebuggerStepThrough]
-	internal static unsafe void FreeMessageHandle(bh* imageInfo) {
+	internal static unsafe void FreeMessageHandle(FailureMessageHandle* imageInfo) {
 		IntPtr intPtr = new IntPtr(*(int*)imageInfo);
 		((GCHandle)intPtr).Free();
 		*(int*)imageInfo = 0;
 	}
 
 	[DebuggerStepThrough]
-	internal static unsafe bh* SetFailureMessage(bh* imageInfo, string message) {
+	internal static unsafe FailureMessageHandle* SetFailureMessage(FailureMessageHandle* imageInfo, string message) {
 		IntPtr intPtr = new IntPtr(*(int*)imageInfo);
 		GCHandle handle = (GCHandle)intPtr;
 		handle.Target = message;
 		return imageInfo;
 	}
 
-	internal static unsafe string GetFailureMessage(bh* imageInfo) {
+	internal static unsafe string GetFailureMessage(FailureMessageHandle* imageInfo) {
 		IntPtr intPtr = new IntPtr(*(int*)imageInfo);
 		GCHandle handle = (GCHandle)intPtr;
 		return (string)handle.Target;
@@ -830,14 +830,14 @@ internal partial class Module1 {
 	[DebuggerStepThrough]
 	internal static unsafe void SetLockObject(object value) {
 		lockHandle = null;
-		ft(value);
+		StoreLockObject(value);
 	}
 
 	[DebuggerStepThrough]
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool LockExists() {
 		int result;
-		if (fu() != null) {
+		if (GetLockObject() != null) {
 			result = 1;
 		} else {
 			result = 0;
@@ -868,18 +868,18 @@ internal partial class Module1 {
 		lockRefCount--;
 		if (lockRefCount == 0) {
 			Debug.Assert(LockExists(), "Lock must be initialized");
-			fv();
+			DestroyLockObject();
 		}
 	}
 
 	[DebuggerStepThrough]
 	internal static void EnterLock() {
-		Monitor.Enter(fu());
+		Monitor.Enter(GetLockObject());
 	}
 
 	[DebuggerStepThrough]
 	internal static void ExitLock() {
-		Monitor.Exit(fu());
+		Monitor.Exit(GetLockObject());
 	}
 
 	[DebuggerStepThrough]
@@ -1008,9 +1008,9 @@ internal partial class Module1 {
 		int num = 0;
 		if (AcquireLockReference() == true) {
 			IntPtr intPtr = Marshal.AllocHGlobal(128);
-			eb = (delegate*<void>*)_encode_pointer((void*)intPtr);
-			ec = eb;
-			ea = 32u;
+			__onexitbegin_m = (delegate*<void>*)_encode_pointer((void*)intPtr);
+			__onexitend_m = __onexitbegin_m;
+			__exit_list_size_m = 32u;
 			num = 1;
 		}
 		return num;

@@ -2,9 +2,9 @@
 // Plainest members that compile: nothing in this build starts that code (it is 32-bit runtime
 // plumbing), so none of them does any work.
 
-using b;
+using CrtImplementationDetails;
 
-namespace b {
+namespace CrtImplementationDetails {
 	internal class Progress {
 		internal enum State {
 		}
@@ -18,50 +18,50 @@ internal enum __enative_startup_state {
 internal struct LanguageSupport {
 }
 
-internal struct bh {
+internal struct FailureMessageHandle {
 }
 
 internal class ThisModule {
 }
 
 internal partial class Module1 {
-	internal static bool dk;
-	internal static bool dl;
-	internal static bool dm;
-	internal static int dn;
-	internal static bool dw;
-	internal static uint ea;
-	internal static unsafe delegate*<void>* eb;
-	internal static unsafe delegate*<void>* ec;
+	internal static bool perProcessInitialized;
+	internal static bool initialized;
+	internal static bool nativeInitialized;
+	internal static int moduleReferenceCount;
+	internal static bool nativeInitializedByThisDomain;
+	internal static uint __exit_list_size_m;
+	internal static unsafe delegate*<void>* __onexitbegin_m;
+	internal static unsafe delegate*<void>* __onexitend_m;
 	internal static uint __native_dllmain_reason = uint.MaxValue;
 	internal static uint __native_vcclrit_reason = uint.MaxValue;
 	internal static __enative_startup_state __native_startup_state;
 
-	internal static bool el() {
+	internal static bool HasPerProcessInitializers() {
 		return false;
 	}
 
-	internal static bool em() {
+	internal static bool HasNativeInitializers() {
 		return false;
 	}
 
-	internal static void ep() {
+	internal static void InitializeDefaultDomainCore() {
 	}
 
-	internal static unsafe void fe(LanguageSupport* imageInfo) {
+	internal static unsafe void InitializeModule(LanguageSupport* imageInfo) {
 	}
 
-	internal static void fh() {
+	internal static void CallUninitializeDefaultDomain() {
 	}
 
-	internal static void ft(object value) {
+	internal static void StoreLockObject(object value) {
 	}
 
-	internal static object fu() {
+	internal static object GetLockObject() {
 		return null;
 	}
 
-	internal static void fv() {
+	internal static void DestroyLockObject() {
 	}
 
 	internal static void _exit_callback() {
