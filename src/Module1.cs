@@ -63,7 +63,7 @@ internal partial class Module1 {
 	[DllImport("Core.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern unsafe sbyte* getcsv(sbyte* p0, ushort p1, sbyte* p2);
+	public static extern unsafe sbyte* getcsv(sbyte* host, ushort port, sbyte* path);
 
 	[DllImport("msvcrt.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
@@ -83,7 +83,7 @@ internal partial class Module1 {
 	[DllImport("Core.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern unsafe byte core_WritePrivateProfileString(sbyte* p0, sbyte* p1, sbyte* p2);
+	public static extern unsafe byte core_WritePrivateProfileString(sbyte* section, sbyte* key, sbyte* value);
 
 	[DllImport("Core.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
@@ -158,72 +158,72 @@ internal partial class Module1 {
 	[DllImport("Core.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern int core_set_privacy(int p0);
+	public static extern int core_set_privacy(int privacy);
 
 	[DllImport("Core.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern unsafe int proxy_config_write(sbyte* p0, int p1, sbyte* p2, sbyte* p3, int p4);
+	public static extern unsafe int proxy_config_write(sbyte* identity, int enable, sbyte* proxy, sbyte* route, int expires);
 
 	[DllImport("Core.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern unsafe int auth_info_new(sbyte* p0, sbyte* p1, sbyte* p2, sbyte* p3, sbyte* p4);
+	public static extern unsafe int auth_info_new(sbyte* username, sbyte* userid, sbyte* password, sbyte* ha1, sbyte* realm);
 
 	[DllImport("Core.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern int core_new(int p0);
+	public static extern int core_new(int mode);
 
 	[DllImport("Core.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern unsafe sbyte* Login_get_info(sbyte* p0);
+	public static extern unsafe sbyte* Login_get_info(sbyte* key);
 
 	[DllImport("Core.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern unsafe byte Login_info_new(sbyte* p0, sbyte* p1);
+	public static extern unsafe byte Login_info_new(sbyte* username, sbyte* password);
 
 	[DllImport("Core.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern unsafe int core_play_sound(sbyte* p0);
+	public static extern unsafe int core_play_sound(sbyte* sound);
 
 	[DllImport("Core.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern int core_hidden_preview(int p0, int p1, int p2);
+	public static extern int core_hidden_preview(int callidfrom, int callidto, int enable);
 
 	[DllImport("Core.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern unsafe int core_redirect(sbyte* p0);
+	public static extern unsafe int core_redirect(sbyte* to);
 
 	[DllImport("Core.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern int core_UnmuteCall(int p0);
+	public static extern int core_UnmuteCall(int callid);
 
 	[DllImport("Core.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern int core_MuteCall(int p0);
+	public static extern int core_MuteCall(int callid);
 
 	[DllImport("Core.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern unsafe int core_SendCommand(int p0, sbyte* p1, sbyte* p2);
+	public static extern unsafe int core_SendCommand(int callid, sbyte* to, sbyte* type);
 
 	[DllImport("Core.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern int core_set_window_handle(int p0, int p1, int p2);
+	public static extern int core_set_window_handle(int handle, int width, int height);
 
 	[DllImport("Core.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern unsafe int core_refer(int p0, sbyte* p1, int p2, sbyte* p3);
+	public static extern unsafe int core_refer(int callidfrom, sbyte* from, int callidto, sbyte* to);
 
 	[DllImport("Core.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
@@ -233,37 +233,37 @@ internal partial class Module1 {
 	[DllImport("Core.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern int core_off_hold(int p0);
+	public static extern int core_off_hold(int callid);
 
 	[DllImport("Core.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern int core_hold(int p0);
+	public static extern int core_hold(int callid);
 
 	[DllImport("Core.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern unsafe int core_invite(sbyte* p0, sbyte* p1);
+	public static extern unsafe int core_invite(sbyte* to, sbyte* address);
 
 	[DllImport("Core.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern int core_terminate_call(int p0);
+	public static extern int core_terminate_call(int callid);
 
 	[DllImport("Core.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern int core_accept_call(int p0);
+	public static extern int core_accept_call(int callid);
 
 	[DllImport("Core.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern unsafe sbyte* core_GetPrivateProfileString(sbyte* p0, sbyte* p1);
+	public static extern unsafe sbyte* core_GetPrivateProfileString(sbyte* section, sbyte* key);
 
 	[DllImport("Core.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern unsafe byte core_set_swfurl(sbyte* p0);
+	public static extern unsafe byte core_set_swfurl(sbyte* url);
 
 	[DllImport("user32.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
@@ -293,12 +293,12 @@ internal partial class Module1 {
 	[DllImport("user32.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern unsafe int PostMessageA(HWND__* p0, uint p1, uint p2, int p3);
+	public static extern unsafe int PostMessageA(HWND__* window, uint message, uint wParam, int lParam);
 
 	[DllImport("user32.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern unsafe int SetForegroundWindow(HWND__* p0);
+	public static extern unsafe int SetForegroundWindow(HWND__* window);
 
 	[DllImport("Core.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
@@ -338,7 +338,7 @@ internal partial class Module1 {
 	[DllImport("Core.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern unsafe sbyte* readhtmlfromurl(sbyte* p0, ushort p1, sbyte* p2);
+	public static extern unsafe sbyte* readhtmlfromurl(sbyte* host, ushort port, sbyte* path);
 
 	[DllImport("Core.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
@@ -348,7 +348,7 @@ internal partial class Module1 {
 	[DllImport("Core.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern unsafe int core_am_init(sbyte* p0, int p1);
+	public static extern unsafe int core_am_init(sbyte* path, int mode);
 
 	[DllImport("Core.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
@@ -368,12 +368,12 @@ internal partial class Module1 {
 	[DllImport("Core.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern unsafe void core_set_config_file(sbyte* p0);
+	public static extern unsafe void core_set_config_file(sbyte* file);
 
 	[DllImport("Core.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern unsafe void core_set_config_dir(sbyte* p0);
+	public static extern unsafe void core_set_config_dir(sbyte* dir);
 
 	[DllImport("kernel32.dll", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
@@ -411,12 +411,12 @@ internal partial class Module1 {
 	[DllImport("msvcrt.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern void ReportLoadException(string p0, Exception p1);
+	public static extern void ReportLoadException(string message, Exception exception);
 
 	[DllImport("msvcrt.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern void ReportLoadException(string p0);
+	public static extern void ReportLoadException(string message);
 
 	[DllImport("msvcrt.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
@@ -426,12 +426,12 @@ internal partial class Module1 {
 	[DllImport("msvcrt.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern void ReportCleanupException(Exception p0, Exception p1);
+	public static extern void ReportCleanupException(Exception innerException, Exception exception);
 
 	[DllImport("msvcrt.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern void RegisterDomainUnload(EventHandler p0);
+	public static extern void RegisterDomainUnload(EventHandler handler);
 
 	[DllImport("msvcrt.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
@@ -441,12 +441,12 @@ internal partial class Module1 {
 	[DllImport("msvcrt.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern unsafe void* _encode_pointer(void* p0);
+	public static extern unsafe void* _encode_pointer(void* pointer);
 
 	[DllImport("msvcrt.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern unsafe void* _decode_pointer(void* p0);
+	public static extern unsafe void* _decode_pointer(void* pointer);
 
 	[DllImport("msvcrt.dll", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
