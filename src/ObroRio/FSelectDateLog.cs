@@ -12,7 +12,7 @@ namespace ObroRio
 	{
 		public System.ValueType selectedDate;
         private DateTimePicker dateLogTimePicker;
-        private Label label1;
+        private Label labelDate;
         private Button buttonOk;
         private System.ComponentModel.Container components = null;
 		public FSelectDateLog()
@@ -44,7 +44,7 @@ namespace ObroRio
 		{
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(FSelectDateLog));
             this.dateLogTimePicker = new System.Windows.Forms.DateTimePicker();
-            this.label1 = new System.Windows.Forms.Label();
+            this.labelDate = new System.Windows.Forms.Label();
             this.buttonOk = new System.Windows.Forms.Button();
             this.SuspendLayout();
             // 
@@ -56,10 +56,10 @@ namespace ObroRio
             this.dateLogTimePicker.Value = new System.DateTime(2020, 11, 2, 0, 0, 0, 0);
             this.dateLogTimePicker.ValueChanged += new System.EventHandler(this.dateLogTimePicker_ValueChanged);
             // 
-            // label1
+            // labelDate
             // 
-            resources.ApplyResources(this.label1, "label1");
-            this.label1.Name = "label1";
+            resources.ApplyResources(this.labelDate, "labelDate");
+            this.labelDate.Name = "labelDate";
             // 
             // buttonOk
             // 
@@ -73,7 +73,7 @@ namespace ObroRio
             resources.ApplyResources(this, "$this");
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.Controls.Add(this.buttonOk);
-            this.Controls.Add(this.label1);
+            this.Controls.Add(this.labelDate);
             this.Controls.Add(this.dateLogTimePicker);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
             this.MaximizeBox = false;

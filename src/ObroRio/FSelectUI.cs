@@ -272,11 +272,11 @@ namespace ObroRio
         /// <summary>
         /// Accepts 1 to 65535 with no leading zero: "080" and "65536" fail.
         /// </summary>
-        internal static bool IsValidPort(string addr)
+        internal static bool IsValidPort(string port)
         {
 	        string strRegex = null;
             strRegex = "^([1-9]|[1-9][0-9]|[1-9][0-9][0-9]|[1-9][0-9][0-9][0-9]|[1-9][0-9][0-9][0-9][0-9]){1}$";
-	        bool valueOut = IsValidString(addr, strRegex) && Convert.ToInt32(addr, 10) <= 65535;
+	        bool valueOut = IsValidString(port, strRegex) && Convert.ToInt32(port, 10) <= 65535;
 	        return valueOut;
         }
 

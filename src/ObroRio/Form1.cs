@@ -160,7 +160,7 @@ namespace ObroRio
             this.timerSwf = new System.Windows.Forms.Timer(this.components);
             this.timerError = new System.Windows.Forms.Timer(this.components);
             this.logsMenuStrip = new System.Windows.Forms.MenuStrip();
-            this.toolStripMenuItem1 = new System.Windows.Forms.ToolStripMenuItem();
+            this.logsMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.systemLogsMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.pabxLogsMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.webServerLogsMenuItem = new System.Windows.Forms.ToolStripMenuItem();
@@ -232,13 +232,13 @@ namespace ObroRio
             #endregion
 
             #region logsMenuStrip
-            this.logsMenuStrip.Items.AddRange(new ToolStripItem[]{ this.toolStripMenuItem1 });
+            this.logsMenuStrip.Items.AddRange(new ToolStripItem[]{ this.logsMenuItem });
             resources.ApplyResources(this.logsMenuStrip, "logsMenuStrip");
             this.logsMenuStrip.Name = "logsMenuStrip";
             #endregion
 
-            #region toolStripMenuItem1
-            this.toolStripMenuItem1.DropDownItems.AddRange(new ToolStripItem[] { 
+            #region logsMenuItem
+            this.logsMenuItem.DropDownItems.AddRange(new ToolStripItem[] { 
                                                     this.systemLogsMenuItem,
                                                     this.pabxLogsMenuItem,
                                                     this.webServerLogsMenuItem,
@@ -247,8 +247,8 @@ namespace ObroRio
                                                     this.getSystemConfigurationMenuItem
             });
 
-            this.toolStripMenuItem1.Name = "toolStripMenuItem1";
-            resources.ApplyResources(this.toolStripMenuItem1, "toolStripMenuItem1");
+            this.logsMenuItem.Name = "logsMenuItem";
+            resources.ApplyResources(this.logsMenuItem, "logsMenuItem");
             #endregion
 
             #region systemLogsMenuItem
@@ -816,7 +816,7 @@ namespace ObroRio
             }
             else if (e.FunctionCall.FunctionName == "PlaySound")
             {
-                returnFunc = this.PlaySoundW(e);
+                returnFunc = this.PlaySound(e);
             }
 
             else if (e.FunctionCall.FunctionName == "ExitProgram")
@@ -934,12 +934,12 @@ namespace ObroRio
 
                 properties = (Hashtable)argument;
 
-                IntPtr to_ptr = Marshal.StringToHGlobalAnsi((string)properties["address"]);
-                IntPtr from_ptr = Marshal.StringToHGlobalAnsi((string)properties["to"]);
+                IntPtr address_ptr = Marshal.StringToHGlobalAnsi((string)properties["address"]);
+                IntPtr to_ptr = Marshal.StringToHGlobalAnsi((string)properties["to"]);
 
-                int invited = Module1.core_invite((sbyte*)from_ptr.ToPointer(), (sbyte*)to_ptr.ToPointer());
+                int invited = Module1.core_invite((sbyte*)to_ptr.ToPointer(), (sbyte*)address_ptr.ToPointer());
+                Marshal.FreeHGlobal(address_ptr);
                 Marshal.FreeHGlobal(to_ptr);
-                Marshal.FreeHGlobal(from_ptr);
                 if (invited != 0)
                 {
                     return false;
@@ -1035,12 +1035,12 @@ namespace ObroRio
 
                 properties = (Hashtable)argument;
 
-                IntPtr to_ptr = Marshal.StringToHGlobalAnsi((string)properties["address"]);
-                IntPtr from_ptr = Marshal.StringToHGlobalAnsi((string)properties["to"]);
+                IntPtr address_ptr = Marshal.StringToHGlobalAnsi((string)properties["address"]);
+                IntPtr to_ptr = Marshal.StringToHGlobalAnsi((string)properties["to"]);
 
-                int invited = Module1.core_invite((sbyte*)from_ptr.ToPointer(), (sbyte*)to_ptr.ToPointer());
+                int invited = Module1.core_invite((sbyte*)to_ptr.ToPointer(), (sbyte*)address_ptr.ToPointer());
+                Marshal.FreeHGlobal(address_ptr);
                 Marshal.FreeHGlobal(to_ptr);
-                Marshal.FreeHGlobal(from_ptr);
                 if (invited != 0)
                 {
                     return false;
@@ -1173,7 +1173,7 @@ namespace ObroRio
             arguments = null;
             arguments = e.FunctionCall.Arguments;
 
-            string to = null;
+            string callid = null;
 
             for (i = 0; i < arguments.Length; i++)
             {
@@ -1182,16 +1182,16 @@ namespace ObroRio
 
                 // An empty callid is sent as 0.
                 if ((string)properties["callid"] == "")
-                    to = "0";
+                    callid = "0";
                 else
-                    to = (string)properties["callid"];
+                    callid = (string)properties["callid"];
 
-                IntPtr to_ptr = Marshal.StringToHGlobalAnsi((string)properties["type"]);
-                IntPtr type_ptr = Marshal.StringToHGlobalAnsi((string)properties["to"]);
+                IntPtr type_ptr = Marshal.StringToHGlobalAnsi((string)properties["type"]);
+                IntPtr to_ptr = Marshal.StringToHGlobalAnsi((string)properties["to"]);
 
-                int sent = Module1.core_SendCommand(Convert.ToInt32(to, 10), (sbyte*)type_ptr.ToPointer(), (sbyte*)to_ptr.ToPointer());
-                Marshal.FreeHGlobal(to_ptr);
+                int sent = Module1.core_SendCommand(Convert.ToInt32(callid, 10), (sbyte*)to_ptr.ToPointer(), (sbyte*)type_ptr.ToPointer());
                 Marshal.FreeHGlobal(type_ptr);
+                Marshal.FreeHGlobal(to_ptr);
                 if (sent != 0)
                 {
                     return false;
@@ -1359,7 +1359,7 @@ namespace ObroRio
             return true;
         }
 
-        private unsafe object PlaySoundW(ExternalInterfaceCallEventArgs e)
+        private unsafe object PlaySound(ExternalInterfaceCallEventArgs e)
         {
             int i;
             Hashtable properties = null;
@@ -1824,7 +1824,7 @@ namespace ObroRio
         string _configuratorIPPort;
         
         private MenuStrip logsMenuStrip;
-        private ToolStripMenuItem toolStripMenuItem1;
+        private ToolStripMenuItem logsMenuItem;
         private ToolStripMenuItem systemLogsMenuItem;
         private ToolStripMenuItem pabxLogsMenuItem;
         private ToolStripMenuItem webServerLogsMenuItem;
