@@ -2,7 +2,6 @@
 
 using System;
 using System.Diagnostics;
-using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Runtime.ConstrainedExecution;
 using System.Runtime.InteropServices;
@@ -499,7 +498,7 @@ internal partial class Module1 {
 				}
 			}
 			if (selectForm != null) {
-				((IDisposable)selectForm).Dispose();
+				selectForm.Dispose();
 			}
 			if (cancelled) {
 				return 0;
@@ -551,7 +550,7 @@ internal partial class Module1 {
 					cancelled = true;
 				}
 				if (addressForm != null) {
-					((IDisposable)addressForm).Dispose();
+					addressForm.Dispose();
 				}
 			}
 			if (!cancelled) {
@@ -1031,7 +1030,7 @@ internal partial class Module1 {
 
 	[DebuggerStepThrough]
 	internal static ModuleHandle GetThisModuleHandle() {
-		return ((MemberInfo)typeof(ThisModule)).Module.ModuleHandle;
+		return typeof(ThisModule).Module.ModuleHandle;
 	}
 
 	[DebuggerStepThrough]

@@ -712,7 +712,7 @@ namespace ObroRio
                     // localized message. The error reaches Flash later as "RegistrationResult",
                     // from timerError_Tick.
                     if (rStartup > 0)
-                        error = ((int)rStartup).ToString();
+                        error = rStartup.ToString();
                     else
                         error = StringsResource.GetString("startup_err.Text");
 
@@ -742,7 +742,7 @@ namespace ObroRio
 
             else if (e.FunctionCall.FunctionName == "CloseCall")
             {
-                returnFunc = (bool)this.CloseCall(e);
+                returnFunc = this.CloseCall(e);
             }
 
             else if (e.FunctionCall.FunctionName == "NewCall")
@@ -767,7 +767,7 @@ namespace ObroRio
 
             else if (e.FunctionCall.FunctionName == "TransferCall")
             {
-                returnFunc = (bool)this.TransferCall(e);
+                returnFunc = this.TransferCall(e);
             }
             else if (e.FunctionCall.FunctionName == "SetVideoLayout")
             {
