@@ -43,9 +43,6 @@ namespace ObroRio
         /// </summary>
         protected override void WndProc(ref Message m)
         {
-            // Constant used only as the comparison value for swfReady.
-            bool appConnected = true;
-
             switch (m.Msg)
             {
                 case WM_QUERYENDSESSION:
@@ -53,7 +50,7 @@ namespace ObroRio
 
                     // Runs again for each session message until appCanClose becomes true, so Flash
                     // may be asked more than once.
-                    if (swfReady == appConnected)
+                    if (swfReady)
                     {
                         if (appCanClose == false)
                         {
@@ -343,14 +340,12 @@ namespace ObroRio
         /// </summary>
         private unsafe void Form1_FormClosing(object sender, FormClosingEventArgs e)
         {
-            bool appConnected = true;
-
             if (appCanClose == false && e.CloseReason == CloseReason.UserClosing)
             {
                 // When Flash is ready, the close is cancelled and Flash is asked, and appCanClose
                 // is set so the next Close goes through. When Flash is not ready, Close is called
                 // again with appCanClose already true, so the second branch runs.
-                if (swfReady == appConnected)
+                if (swfReady)
                 {
                     appCanClose = true;
                     e.Cancel = true;
@@ -401,7 +396,6 @@ namespace ObroRio
         /// </summary>
         private unsafe void timer_Tick(object sender, EventArgs e)
         {
-            Exception exTimer = null;
             _MSList* item;
             events_log_data* events;
 
@@ -411,8 +405,7 @@ namespace ObroRio
             }
             catch (Exception ex)
             {
-                exTimer = ex;
-                Trace.WriteLine(exTimer.ToString());
+                Trace.WriteLine(ex.ToString());
             }
 
             item = Module1.events_log_get();
@@ -443,8 +436,6 @@ namespace ObroRio
         /// </summary>
         private void WakeUp()
         {
-            Exception exWakeUp = null;
-
             try
             {
                 this.ScreenOn();
@@ -452,8 +443,7 @@ namespace ObroRio
             }
             catch (Exception exception)
             {
-                exWakeUp = exception;
-                Trace.WriteLine(exWakeUp.ToString());
+                Trace.WriteLine(exception.ToString());
             }
         }
 
@@ -476,9 +466,7 @@ namespace ObroRio
         /// </summary>
         private unsafe string SetSwfUrl(string swfHttp, string swfIp, string swfPort)
         {
-            string configSwfUrl = null;
-
-            configSwfUrl = swfHttp + swfIp + ":" + swfPort + _ZalnevelServerSwf;
+            string configSwfUrl = swfHttp + swfIp + ":" + swfPort + _ZalnevelServerSwf;
 
             IntPtr url_ptr = Marshal.StringToHGlobalAnsi(configSwfUrl);
             Module1.core_set_swfurl((sbyte*)url_ptr.ToPointer());
@@ -493,7 +481,6 @@ namespace ObroRio
         /// <param name="swfUrl">Site path</param>
         private void PlaySwf(String swfUrl)
         {
-            Exception exPlay = null;
             try
             {
                 // Cleared before loading. Only the Flash call "setSWFIsReady" sets it again, and
@@ -532,8 +519,7 @@ namespace ObroRio
             }
             catch (Exception exception)
             {
-                exPlay = exception;
-                Trace.WriteLine(exPlay.ToString());
+                Trace.WriteLine(exception.ToString());
             }
         }
 
@@ -603,7 +589,6 @@ namespace ObroRio
         private unsafe bool BooleanConfig(string section, string key)
         {
             string value = null;
-            bool valueBoolean;
             int valueInt;
 
             IntPtr key_ptr = Marshal.StringToHGlobalAnsi(key);
@@ -620,12 +605,7 @@ namespace ObroRio
             else
                 valueInt = Convert.ToInt32(value, 10);
 
-            if (valueInt > 0)
-                valueBoolean = true;
-            else
-                valueBoolean = false;
-
-            return valueBoolean;
+            return valueInt > 0;
         }
 
         private unsafe int IntConfig(string section, string key)
@@ -852,15 +832,7 @@ namespace ObroRio
         {
             int i;
             Hashtable properties = null;
-            object[] arguments = null;
-            object[] arguments1 = new object[1];
-
-            arguments = null;
-            arguments = e.FunctionCall.Arguments;
-
-            properties = new Hashtable();
-            arguments1 = e.FunctionCall.Arguments;
-            arguments = arguments1;
+            object[] arguments = e.FunctionCall.Arguments;
 
             for (i = 0; i < arguments.Length; i++)
             {
@@ -882,15 +854,7 @@ namespace ObroRio
         {
             int i;
             Hashtable properties = null;
-            object[] arguments = null;
-            object[] arguments1 = new object[1];
-
-            arguments = null;
-            arguments = e.FunctionCall.Arguments;
-
-            properties = new Hashtable();
-            arguments1 = e.FunctionCall.Arguments;
-            arguments = arguments1;
+            object[] arguments = e.FunctionCall.Arguments;
 
             string callid = null;
 
@@ -918,15 +882,7 @@ namespace ObroRio
         {
             int i;
             Hashtable properties = null;
-            object[] arguments = null;
-            object[] arguments1 = new object[1];
-
-            arguments = null;
-            arguments = e.FunctionCall.Arguments;
-
-            properties = new Hashtable();
-            arguments1 = e.FunctionCall.Arguments;
-            arguments = arguments1;
+            object[] arguments = e.FunctionCall.Arguments;
 
             for (i = 0; i < arguments.Length; i++)
             {
@@ -952,15 +908,7 @@ namespace ObroRio
         {
             int i;
             Hashtable properties = null;
-            object[] arguments = null;
-            object[] arguments1 = new object[1];
-
-            arguments = null;
-            arguments = e.FunctionCall.Arguments;
-
-            properties = new Hashtable();
-            arguments1 = e.FunctionCall.Arguments;
-            arguments = arguments1;
+            object[] arguments = e.FunctionCall.Arguments;
 
             for (i = 0; i < arguments.Length; i++)
             {
@@ -981,15 +929,7 @@ namespace ObroRio
         {
             int i;
             Hashtable properties = null;
-            object[] arguments = null;
-            object[] arguments1 = new object[1];
-
-            arguments = null;
-            arguments = e.FunctionCall.Arguments;
-
-            properties = new Hashtable();
-            arguments1 = e.FunctionCall.Arguments;
-            arguments = arguments1;
+            object[] arguments = e.FunctionCall.Arguments;
 
             for (i = 0; i < arguments.Length; i++)
             {
@@ -1013,10 +953,7 @@ namespace ObroRio
             int i;
             Hashtable properties = null;
             object[] arguments = null;
-            object[] arguments1 = new object[1];
 
-            arguments = null;
-            
             if (Module1.core_terminate_ains_calls() != 0)
                 return false;
 
@@ -1024,10 +961,7 @@ namespace ObroRio
             // the old calls and inviting new ones.
             Thread.Sleep(500);
 
-            
-            properties = new Hashtable();
-            arguments1 = e.FunctionCall.Arguments;
-            arguments = arguments1;
+            arguments = e.FunctionCall.Arguments;
 
             for (i = 0; i < arguments.Length; i++)
             {
@@ -1054,9 +988,7 @@ namespace ObroRio
         {
             int i;
             Hashtable properties = new Hashtable();
-            object[] arguments = null;
-            arguments = null;
-            arguments = e.FunctionCall.Arguments;
+            object[] arguments = e.FunctionCall.Arguments;
 
             string from = null, to = null;
             int callidto = 0;
@@ -1094,9 +1026,7 @@ namespace ObroRio
         {
             int i;
             Hashtable properties = new Hashtable();
-            object[] arguments = null;
-            arguments = null;
-            arguments = e.FunctionCall.Arguments;
+            object[] arguments = e.FunctionCall.Arguments;
     
             int width, height;
 
@@ -1147,31 +1077,22 @@ namespace ObroRio
         /// </summary>
         private object GetVideoLayout(ExternalInterfaceCallEventArgs e)
         {
-            Hashtable properties = null;
+            Hashtable properties = new Hashtable();
 
-            object o = null;
-            o = new object();
-
-            properties = new Hashtable();
             properties.Add("visible", this.pictureBox.Visible);
             properties.Add("x", this.pictureBox.Location.X);
             properties.Add("y", this.pictureBox.Location.Y);
             properties.Add("width", this.pictureBox.Size.Width);
             properties.Add("height", this.pictureBox.Size.Height);
-            o = properties;
 
-
-            return (object)o;
+            return properties;
         }
 
         private unsafe object SendCommand(ExternalInterfaceCallEventArgs e)
         {
             int i;
             Hashtable properties = new Hashtable();
-            object[] arguments = null;
-            object[] arguments1 = new object[1];
-            arguments = null;
-            arguments = e.FunctionCall.Arguments;
+            object[] arguments = e.FunctionCall.Arguments;
 
             string callid = null;
 
@@ -1204,10 +1125,7 @@ namespace ObroRio
         {
             int i;
             Hashtable properties = new Hashtable();
-            object[] arguments = null;
-            object[] arguments1 = new object[1];
-            arguments = null;
-            arguments = e.FunctionCall.Arguments;
+            object[] arguments = e.FunctionCall.Arguments;
            
             for (i = 0; i < arguments.Length; i++)
             {
@@ -1226,10 +1144,7 @@ namespace ObroRio
         {
             int i;
             Hashtable properties = new Hashtable();
-            object[] arguments = null;
-            object[] arguments1 = new object[1];
-            arguments = null;
-            arguments = e.FunctionCall.Arguments;
+            object[] arguments = e.FunctionCall.Arguments;
            
             for (i = 0; i < arguments.Length; i++)
             {
@@ -1248,15 +1163,7 @@ namespace ObroRio
         {
             int i;
             Hashtable properties = null;
-            object[] arguments = null;
-            object[] arguments1 = new object[1];
-
-            arguments = null;
-            arguments = e.FunctionCall.Arguments;
-
-            properties = new Hashtable();
-            arguments1 = e.FunctionCall.Arguments;
-            arguments = arguments1;
+            object[] arguments = e.FunctionCall.Arguments;
 
             for (i = 0; i < arguments.Length; i++)
             {
@@ -1279,9 +1186,7 @@ namespace ObroRio
         /// </summary>
         private unsafe object DisconnectClient(ExternalInterfaceCallEventArgs e)
         {
-            bool disconnected = true;
-
-            if (disconnectStatus.disconnected == disconnected)
+            if (disconnectStatus.disconnected)
             {
                 return true;
             }
@@ -1299,7 +1204,7 @@ namespace ObroRio
                 setupToolStripMenuItem.Enabled = true;
                 pictureBox.Visible = false;
 
-                disconnectStatus.disconnected = disconnected;
+                disconnectStatus.disconnected = true;
                 // A resource key, not display text. timerError_Tick looks it up, shows it and then
                 // restarts the application. An "error" in the arguments replaces it, and with
                 // several arguments the last one that holds it wins.
@@ -1309,10 +1214,7 @@ namespace ObroRio
                 {
 
                     Hashtable properties = new Hashtable();
-                    object[] arguments = null;
-                    object[] arguments1 = new object[1];
-                    arguments = null;
-                    arguments = e.FunctionCall.Arguments;
+                    object[] arguments = e.FunctionCall.Arguments;
 
                     for (int i = 0; i < arguments.Length; i++)
                     {
@@ -1335,13 +1237,7 @@ namespace ObroRio
         {
             int i;
             Hashtable properties = null;
-            object[] arguments = null;
-            object[] arguments1 = new object[1];
-            arguments = null;
-            arguments1 = e.FunctionCall.Arguments;
-            arguments = arguments1;
-
-            properties = new Hashtable();
+            object[] arguments = e.FunctionCall.Arguments;
 
             for (i = 0; i < arguments.Length; i++)
             {
@@ -1363,13 +1259,7 @@ namespace ObroRio
         {
             int i;
             Hashtable properties = null;
-            object[] arguments = null;
-            object[] arguments1 = new object[1];
-            arguments = null;
-            arguments1 = e.FunctionCall.Arguments;
-            arguments = arguments1;
-
-            properties = new Hashtable();
+            object[] arguments = e.FunctionCall.Arguments;
 
             for (i = 0; i < arguments.Length; i++)
             {
@@ -1399,8 +1289,7 @@ namespace ObroRio
             timerExit.Interval = 1000;
             timerExit.Start();
 
-            object result = true;
-            return result;
+            return true;
         }
 
         private object ControlExitProgram()
@@ -1410,8 +1299,7 @@ namespace ObroRio
             timerControlExit.Interval = 1000;
             timerControlExit.Start();
 
-            object result = true;
-            return result;
+            return true;
         }
     
         private object OpenSetup(ExternalInterfaceCallEventArgs e)
@@ -1423,18 +1311,14 @@ namespace ObroRio
             timerSetup.Interval = 10;
             timerSetup.Start();
 
-            object result = true;
-            return result;
+            return true;
         }
 
         private unsafe object SetUserData(ExternalInterfaceCallEventArgs e)
         {
             int i;
             Hashtable properties = new Hashtable();
-            object[] arguments = null;
-            object[] arguments1 = new object[1];
-            arguments = null;
-            arguments = e.FunctionCall.Arguments;
+            object[] arguments = e.FunctionCall.Arguments;
 
             for (i = 0; i < arguments.Length; i++)
             {
@@ -1477,11 +1361,7 @@ namespace ObroRio
         {
             int i;
             Hashtable properties = new Hashtable();
-            object[] arguments = null;
-            object[] arguments1 = new object[1];
-
-            arguments = null;
-            arguments = e.FunctionCall.Arguments;
+            object[] arguments = e.FunctionCall.Arguments;
 
             for (i = 0; i < arguments.Length; i++)
             {
@@ -1585,25 +1465,19 @@ namespace ObroRio
         {
             string invoke = null;
             object result;
-            Exception exception;
-            object result2;
             string response = null;
-            result2 = null;
-            exception = null;
             try
             {
                 invoke = ExternalInterfaceSerializer.EncodeInvoke(functionName, arguments);
                 Trace.WriteLine(invoke);
                 response = axShockwaveFlash.CallFunction(invoke);
-                result2 = ExternalInterfaceSerializer.DecodeResult(response);
+                result = ExternalInterfaceSerializer.DecodeResult(response);
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                exception = exception2;
                 Trace.WriteLine(exception.ToString());
-                result2 = false;
+                result = false;
             }
-            result = result2;
             return result;
         }
 
@@ -1612,23 +1486,19 @@ namespace ObroRio
         /// </summary>
         private void _flashControl_FlashCall(object sender, AxShockwaveFlashObjects._IShockwaveFlashEvents_FlashCallEvent e, AxShockwaveFlashObjects.AxShockwaveFlash axShockwaveFlash)
         {
-            Exception exceptionFlashCall;
             object returnValue;
-            ExternalInterfaceCallEventArgs e2 = null;
+            ExternalInterfaceCallEventArgs callEventArgs = null;
             ExternalInterfaceCall externalInterfaceCall = null;
-            returnValue = null;
-            exceptionFlashCall = null;
             try
             {
                 externalInterfaceCall = ExternalInterfaceSerializer.DecodeInvoke(e.request);
-                e2 = new ExternalInterfaceCallEventArgs(externalInterfaceCall);
-                returnValue = OnExternalInterfaceCall(e2);
+                callEventArgs = new ExternalInterfaceCallEventArgs(externalInterfaceCall);
+                returnValue = OnExternalInterfaceCall(callEventArgs);
                 axShockwaveFlash.SetReturnValue(ExternalInterfaceSerializer.EncodeResult(returnValue));
             }
             catch (Exception exception)
             {
-                exceptionFlashCall = exception;
-                Trace.WriteLine(exceptionFlashCall.ToString());
+                Trace.WriteLine(exception.ToString());
             }
         } 
 
@@ -1639,11 +1509,9 @@ namespace ObroRio
 
         private void exitToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            bool appConnected = true;
-
             // With Flash ready, Flash is asked to close first, and appCanClose is set so the close
             // Flash then requests is not asked again.
-            if (swfReady == appConnected)
+            if (swfReady)
             {
                 SendResult("ClientClose", true, "");
                 appCanClose = true;
@@ -1673,11 +1541,10 @@ namespace ObroRio
         /// </summary>
         private unsafe void timerSwf_Tick(object sender, EventArgs e)
         {
-            bool appConnected = true;
             string swfUrl = null;
             FileVersionInfo files = null;
 
-            if (swfReady == appConnected)
+            if (swfReady)
             {
                 timerSwf.Stop();
                 return;
@@ -1771,7 +1638,7 @@ namespace ObroRio
 
         private void pictureBox_MouseDoubleClick(object sender, MouseEventArgs e)
         {
-            pictureBox.Visible = pictureBox.Visible ? false : true;
+            pictureBox.Visible = !pictureBox.Visible;
         }
 
         private void eventsLogsMenuItem_Click(object sender, EventArgs e)
