@@ -577,7 +577,7 @@ internal partial class Module1 {
 		} else {
 			result = 0;
 		}
-		return (byte)result != 0;
+		return result != 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -589,7 +589,7 @@ internal partial class Module1 {
 		} else {
 			result = 0;
 		}
-		return (byte)result != 0;
+		return result != 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -600,7 +600,7 @@ internal partial class Module1 {
 		} else {
 			result = 0;
 		}
-		return (byte)result != 0;
+		return result != 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -611,7 +611,7 @@ internal partial class Module1 {
 		} else {
 			result = 0;
 		}
-		return (byte)result != 0;
+		return result != 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -628,7 +628,7 @@ internal partial class Module1 {
 		} else {
 			result = 0;
 		}
-		return (byte)result != 0;
+		return result != 0;
 	}
 
 	internal static unsafe int KeepAliveCallback(void* cookie) {
@@ -645,7 +645,7 @@ internal partial class Module1 {
 		} else {
 			result = 1;
 		}
-		return (byte)result != 0;
+		return result != 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -728,7 +728,7 @@ internal partial class Module1 {
 			} else {
 				result = 0;
 			}
-			bool lastReference = (byte)result != 0;
+			bool lastReference = result != 0;
 			RunAppExitCallback();
 			if (lastReference) {
 				CallUninitializeDefaultDomain();
@@ -746,7 +746,7 @@ internal partial class Module1 {
 			} else {
 				result = 0;
 			}
-			bool lastReference = (byte)result != 0;
+			bool lastReference = result != 0;
 			RunAppExitCallback();
 			if (lastReference) {
 				CallUninitializeDefaultDomain();
@@ -841,7 +841,7 @@ internal partial class Module1 {
 		} else {
 			result = 0;
 		}
-		return (byte)result != 0;
+		return result != 0;
 	}
 
 	[DebuggerStepThrough]

@@ -18,15 +18,11 @@ namespace ObroRio
 		public FSelectDateLog()
 		{
 			InitializeComponent();
-			System.DateTime theDate, maxDate;
-			System.DateTime dt = System.DateTime.Today;
 			// Also seeds selectedDate, since ValueChanged need not fire if the user keeps today.
 			// MaxDate keeps later days unpickable.
-			dateLogTimePicker.Value = dt;
-			maxDate = System.DateTime.Today;
-			dateLogTimePicker.MaxDate = maxDate;
-			theDate = dateLogTimePicker.Value;
-			selectedDate = theDate;
+			dateLogTimePicker.Value = System.DateTime.Today;
+			dateLogTimePicker.MaxDate = System.DateTime.Today;
+			selectedDate = dateLogTimePicker.Value;
 		}
 		protected override void Dispose( bool disposing )
 		{
@@ -88,8 +84,7 @@ namespace ObroRio
 
 		private void dateLogTimePicker_ValueChanged(object sender, EventArgs e)
 		{
-			var theDate = dateLogTimePicker.Value;
-			selectedDate = theDate;
+			selectedDate = dateLogTimePicker.Value;
 		}
 	}
 }

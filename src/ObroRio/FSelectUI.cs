@@ -221,8 +221,6 @@ namespace ObroRio
         {
             string IpOut = null;
             int i;
-            string valueOut;
-            string SubIp = null;
 
             IpOut = Ip.Trim();
             i = 0;
@@ -237,19 +235,14 @@ namespace ObroRio
                     i++;
                 }
             }
-            SubIp = "...";
-
             if (IpOut == "...") IpOut = "";
-            valueOut = IpOut;
-            return valueOut;
+            return IpOut;
         }
 
         static bool IsValidString(String value, String pattern)
         {
 	        bool valueOut;
-	        Regex reg = null;
-	        reg = new Regex(pattern);
-	        valueOut = false;
+	        Regex reg = new Regex(pattern);
 	        // Empty input is rejected before the regex runs.
 	        if (value == "")
             {
@@ -264,20 +257,16 @@ namespace ObroRio
 
         internal static bool IsValidIP(string addr)
         {
-	        string strRegex = null;
-	        strRegex = "^([1-9]|[1-9][0-9]|1[0-9][0-9]|2[0-4][0-9]|25[0-5])(\\.([0-9]|[1-9][0-9]|1[0-9][0-9]|2[0-4][0-9]|25[0-5])){3}$";
-	        bool valueOut = IsValidString(addr, strRegex);
-	        return valueOut;
+	        string strRegex = "^([1-9]|[1-9][0-9]|1[0-9][0-9]|2[0-4][0-9]|25[0-5])(\\.([0-9]|[1-9][0-9]|1[0-9][0-9]|2[0-4][0-9]|25[0-5])){3}$";
+	        return IsValidString(addr, strRegex);
         }
         /// <summary>
         /// Accepts 1 to 65535 with no leading zero: "080" and "65536" fail.
         /// </summary>
         internal static bool IsValidPort(string port)
         {
-	        string strRegex = null;
-            strRegex = "^([1-9]|[1-9][0-9]|[1-9][0-9][0-9]|[1-9][0-9][0-9][0-9]|[1-9][0-9][0-9][0-9][0-9]){1}$";
-	        bool valueOut = IsValidString(port, strRegex) && Convert.ToInt32(port, 10) <= 65535;
-	        return valueOut;
+	        string strRegex = "^([1-9]|[1-9][0-9]|[1-9][0-9][0-9]|[1-9][0-9][0-9][0-9]|[1-9][0-9][0-9][0-9][0-9]){1}$";
+	        return IsValidString(port, strRegex) && Convert.ToInt32(port, 10) <= 65535;
         }
 
 		private void buttonOk_Click(object sender, EventArgs e)
